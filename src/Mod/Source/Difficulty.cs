@@ -1,0 +1,7 @@
+namespace NooseMod
+{
+    enum Difficulty
+    {
+        Easy, Medium, Hard
+    }
+}

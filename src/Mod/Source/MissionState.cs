@@ -1,0 +1,7 @@
+namespace NooseMod
+{
+    enum MissionState
+    {
+        Off, OnDuty, GoingToMissionLocation, DuringMission
+    }
+}
