@@ -139,7 +139,7 @@ namespace NooseMod
                 // Load missions
                 try
                 {
-                    foreach (string missionFile in System.IO.Directory.GetFiles("scripts\\NooseMod\\missions"))
+                    foreach (string missionFile in System.IO.Directory.GetFiles("scripts/NooseMod/missions"))
                     {
                         try
                         {
@@ -894,7 +894,7 @@ namespace NooseMod
                 //SAVE FORMAT
                 //Line one - lastPlayedMission
 
-                System.IO.StreamReader sr = new StreamReader("scripts\\NooseMod\\save.txt");
+                System.IO.StreamReader sr = new StreamReader("scripts/NooseMod/save.txt");
 
                 this.lastPlayedMission = int.Parse(sr.ReadLine());
                 sr.Close();
@@ -902,7 +902,7 @@ namespace NooseMod
 
         void SaveGame()
         {
-            System.IO.StreamWriter sr = new StreamWriter("scripts\\NooseMod\\save.txt");
+            System.IO.StreamWriter sr = new StreamWriter("scripts/NooseMod/save.txt");
             sr.WriteLine(lastPlayedMission.ToString());
             sr.Close();
         }
@@ -1242,7 +1242,7 @@ namespace NooseMod
             {
                 if (aud == null)
                 {
-                    aud = Audio.FromFile("scripts\\NooseMod\\sounds\\epilogue.wma");
+                    aud = Audio.FromFile("scripts/NooseMod/sounds/epilogue.wma");
                     aud.Ending += new EventHandler(aud_Ending);
                 }
                 aud.Play();
