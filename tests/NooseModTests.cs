@@ -34,8 +34,7 @@ namespace NooseMod.Tests
         [Fact]
         public void LoadingPrintsTheMissionCount()
         {
-            GTA.World.Reset();
-            new NooseMod();
+            new Host.Host();
             Assert.Contains("NooseMod is running. 1 mission(s) loaded", output.ToString());
         }
     }

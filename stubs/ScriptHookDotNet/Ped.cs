@@ -124,6 +124,18 @@ namespace GTA
             weapons.Clear();
             Current = Weapon.Unarmed;
         }
+
+        // Host side: the weapons carried, with their ammo
+        public override string ToString()
+        {
+            List<string> carried = new List<string>();
+            foreach (KeyValuePair<Weapon, PedWeapon> w in weapons)
+            {
+                if (w.Value.Ammo > 0)
+                    carried.Add(w.Key + " " + w.Value.Ammo);
+            }
+            return string.Join(", ", carried);
+        }
     }
 
     public class PedWeapon
