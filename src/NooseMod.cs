@@ -651,7 +651,7 @@ namespace NooseMod
 
             // Draw squad left behind
 
-            if (squadLeftBehind)
+            if (squadLeftBehind && mission != MissionState.Off)
             {
                 e.Graphics.DrawRectangle(GetScaling(new RectangleF(0, 0.05f, 0.5f, 0.05f)), Color.FromArgb(128, 255, 0, 0)); 
                 e.Graphics.DrawText("You are leaving your squad behind!", GetXScaling(0.01f), GetYScaling(0.07f)); 
