@@ -56,8 +56,12 @@ namespace GTA
             Vehicle closest = null;
             foreach (Vehicle v in vehicles)
             {
-                if ((v.Position - position).Length() <= radius && (closest == null || (v.Position - position).Length() < (closest.Position - position).Length()))
+                float distance = (v.Position - position).Length();
+                if (distance <= radius)
+                {
                     closest = v;
+                    radius = distance;
+                }
             }
             return closest;
         }
