@@ -2,7 +2,6 @@
 // ticks, key presses, frames and console commands read from standard input, one a line.
 using System;
 using System.Globalization;
-using System.IO;
 using GTA;
 using Keys = System.Windows.Forms.Keys;
 
