@@ -259,8 +259,9 @@ namespace NooseMod
 
            
 
-            // Decrease mission index in order to get the same mission again if the player was successful
-            this.lastPlayedMission -= 1;
+            // Decrease mission index in order to get the same mission again if the player was not successful
+            if (mission == MissionState.GoingToMissionLocation || mission == MissionState.DuringMission)
+                this.lastPlayedMission -= 1;
             mission = MissionState.Off;
 
             DeleteSquad();
@@ -1111,9 +1112,11 @@ namespace NooseMod
 
             Player.Character.FreezePosition = true;
 
-            if (normalSkin == null)
+            if (normalSkin == null && !noose)
             {
-                noose = true;
+                // Never on duty: nothing to restore
+                Player.Character.FreezePosition = false;
+                return;
             }
 
 

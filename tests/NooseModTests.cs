@@ -145,6 +145,8 @@ namespace NooseMod.Tests
             log = Send(AtPd, "key F12", "key F10", "checkup");
             Assert.Contains("Active mission: Warehouse raid", log);
             Assert.Equal("-1", Saved);
+            log = Start(AtPd, "key F12", "kill 0", "tick", "key F12", "key F10", "checkup");
+            Assert.Contains("Active mission: Warehouse raid", log);
         }
 
         [Fact]
@@ -183,6 +185,8 @@ namespace NooseMod.Tests
             Assert.DoesNotContain("NooseMod is running", log);
             Assert.DoesNotContain("checkup", log);
             Assert.Equal(4, Count(log, " deleted"));
+            Assert.Equal("PLAYER", World.Player.Model.ToString());
+            Assert.Equal(60, World.Player.Character.Weapons.Glock.Ammo);
         }
 
         [Fact]
