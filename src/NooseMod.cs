@@ -133,7 +133,7 @@ namespace NooseMod
                 PerFrameDrawing += NooseMod_PerFrameDrawing;
 
                 // Bind tick
-                Interval = AmmoAtMissionStart;
+                Interval = 500;
                 Tick += NooseMod_Tick;
 
                 // Load missions
@@ -368,19 +368,19 @@ namespace NooseMod
                                         b.Color = BlipColor.Red;
 
                                         suspectPed.SetMetadata<Blip>("blip", true, b);
-                                        suspectPed.Health = PenaltyForDeadHostage;
-                                        suspectPed.MaxHealth = PenaltyForDeadHostage;
+                                        suspectPed.Health = 50;
+                                        suspectPed.MaxHealth = 50;
                                     }
                                     else if (difficulty == Difficulty.Hard)
                                     {
                                         // Hard
-                                        suspectPed.Armor = MoneyForEachDeadSuspect;
+                                        suspectPed.Armor = 100;
                                     }
                                     
                                     suspectPed.SetPathfinding(true, true, true);
 
                                     // Equip weapons
-                                    suspectPed.Weapons.FromType(GetRandomWeapon()).Ammo = 500;
+                                    suspectPed.Weapons.FromType(GetRandomWeapon()).Ammo = AmmoAtMissionStart;
 
 
                                     suspectPed.RelationshipGroup = RelationshipGroup.Criminal;
@@ -537,8 +537,8 @@ namespace NooseMod
                                 SwitchMovementAnimsForSquad(true);
                                 mission = MissionState.OnDuty;
 
-                                Player.Character.Armor = MoneyForEachDeadSuspect;
-                                Player.Character.Health = MoneyForEachDeadSuspect;
+                                Player.Character.Armor = 100;
+                                Player.Character.Health = 100;
 
                                 DisplayText("Mission accomplished! Officers down: " + deadSquadMembers.ToString() + ", hostages down: " + hostagesDown.ToString() + ". Reward: $" + reward.ToString() + ".");
                                 SaveGame();
@@ -985,8 +985,8 @@ namespace NooseMod
                 }
                 else
                 {
-                    ped.Health = MoneyForEachDeadSuspect;
-                    ped.Armor = MoneyForEachDeadSuspect;
+                    ped.Health = 100;
+                    ped.Armor = 100;
 
                     Function.Call("SET_CHAR_PROP_INDEX", new Parameter[] { ped, 0, 2 });
                 }
@@ -1010,10 +1010,10 @@ namespace NooseMod
 
                 Function.Call("SET_CHAR_PROP_INDEX", new Parameter[] { p, 0, 2 });
 
-                p.Weapons.AssaultRifle_M4.Ammo = 500;
-                p.Weapons.Glock.Ammo = 500;
+                p.Weapons.AssaultRifle_M4.Ammo = AmmoAtMissionStart;
+                p.Weapons.Glock.Ammo = AmmoAtMissionStart;
 
-                p.Armor = MoneyForEachDeadSuspect;
+                p.Armor = 100;
 
                 Weapon w = 0;
 
@@ -1133,7 +1133,7 @@ namespace NooseMod
 
                 Function.Call("SET_CHAR_PROP_INDEX", new Parameter[] { Player.Character, 0, 2 });
 
-                Player.Character.Armor = MoneyForEachDeadSuspect;
+                Player.Character.Armor = 100;
             }
             else
             {
@@ -1212,8 +1212,8 @@ namespace NooseMod
 
                 // Equip weapons
                 Player.Character.Weapons.RemoveAll();
-                Player.Character.Weapons.FromType(primary).Ammo = 500;
-                Player.Character.Weapons.FromType(secondary).Ammo = 500;
+                Player.Character.Weapons.FromType(primary).Ammo = AmmoAtMissionStart;
+                Player.Character.Weapons.FromType(secondary).Ammo = AmmoAtMissionStart;
                 Player.Character.Weapons.Grenades.Ammo = 3;
             }
         }
