@@ -483,8 +483,6 @@ namespace NooseMod
                                 }
                             }
 
-                            dirtyRoom = false;
-
                             // Checkup
                             suspectsLeft = missionPeds.Count;
 
@@ -506,11 +504,6 @@ namespace NooseMod
                                     ped.NoLongerNeeded();
                                 }
 
-                                foreach (Ped ped in hostages)
-                                {
-                                    ped.NoLongerNeeded();
-                                }
-
                                 // Count down dead squad members
                                 int deadSquadMembers = 0;
 
@@ -522,7 +515,7 @@ namespace NooseMod
 
                                 SpawnSquad();
 
-                                int reward = (int)Math.Round(deadSuspects.Count * MoneyForEachDeadSuspect *(float) (1 / (deadSquadMembers + 1f)), 0) - (deadHostages.Count*PenaltyForDeadHostage);
+                                int reward = (int)Math.Round(deadSuspects.Count * MoneyForEachDeadSuspect * (1 / (deadSquadMembers + 1f)), 0) - (deadHostages.Count*PenaltyForDeadHostage);
 
                                 Player.Money += reward;
 
@@ -922,11 +915,8 @@ namespace NooseMod
                 return;
             }
 
-            TimeSpan missionTime = m.MissionTime;
-
-
             Game.FadeScreenOut(1000, false);
-            World.CurrentDayTime = missionTime;
+            World.CurrentDayTime = m.MissionTime;
             Game.FadeScreenIn(1000, false);
 
             activeMission = m;
@@ -998,11 +988,7 @@ namespace NooseMod
 
             for (int i = 0; i < limit; i++)
             {
-                Model m = new Model("M_Y_SWAT");
-
-                Vector3 pos = Player.Character.Position;
-
-                Ped p = World.CreatePed(m, pos.Around(3));
+                Ped p = World.CreatePed(new Model("M_Y_SWAT"), Player.Character.Position.Around(3));
 
                 p.CurrentRoom = Player.Character.CurrentRoom;
 
@@ -1015,7 +1001,7 @@ namespace NooseMod
 
                 p.Armor = 100;
 
-                Weapon w = 0;
+                Weapon w;
 
                 if (i == 0)
                 {
@@ -1068,8 +1054,6 @@ namespace NooseMod
 
         void DisplayText(params object[] text)
         {
-            string str = "PRINT_STRING_WITH_LITERAL_STRING_NOW";
-
             StringBuilder sb = new StringBuilder();
 
             foreach (object o in text)
@@ -1077,7 +1061,7 @@ namespace NooseMod
                 sb.Append(o.ToString());
             }
 
-            Function.Call(str,new Parameter[] {new Parameter("STRING"),new Parameter(sb.ToString()),new Parameter(4000), new Parameter(1)});
+            Function.Call("PRINT_STRING_WITH_LITERAL_STRING_NOW",new Parameter[] {new Parameter("STRING"),new Parameter(sb.ToString()),new Parameter(4000), new Parameter(1)});
         }
 
        
@@ -1289,8 +1273,7 @@ namespace NooseMod
                 
                 foreach (KeyValuePair<Weapon,int> wStrDict in normalWeapons)
                 {
-                    int ammo = wStrDict.Value;
-                    if (ammo > 0) { Player.Character.Weapons.FromType(wStrDict.Key).Ammo = wStrDict.Value; }
+                    if (wStrDict.Value > 0) { Player.Character.Weapons.FromType(wStrDict.Key).Ammo = wStrDict.Value; }
                 }
 
                 normalWeapons = null;
