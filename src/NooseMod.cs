@@ -109,7 +109,7 @@ namespace NooseMod
 
         Blip entryLoc;
 
-        List<Ped> missionPeds = new List<Ped>();
+        List<Ped> suspects = new List<Ped>();
 
         public NooseMod()
         {
@@ -226,11 +226,11 @@ namespace NooseMod
             try
             {
                 
-                string AmStr;
+                string activeMissionName;
                 if (activeMission != null)
-                    AmStr = activeMission.ToString();
+                    activeMissionName = activeMission.ToString();
                 else
-                    AmStr = "No active mission";
+                    activeMissionName = "No active mission";
 
             Game.Console.Print("NooseMod variable checkup");
             Game.Console.Print("---");
@@ -238,13 +238,13 @@ namespace NooseMod
 
             Game.Console.Print("Last played mission: " + lastPlayedMission);
             Game.Console.Print("Loaded missions: " + loadedMissions.Count);
-            Game.Console.Print("Active mission: " + AmStr);
+            Game.Console.Print("Active mission: " + activeMissionName);
             Game.Console.Print("Difficulty: " + difficulty.ToString());
 
             Game.Console.Print("Dead hostages: " + deadHostages.Count);
             Game.Console.Print("Dead suspects: " + deadSuspects.Count);
             Game.Console.Print("Alive hostages: " + hostages.Count);
-            Game.Console.Print("Alive suspects: " + missionPeds.Count);
+            Game.Console.Print("Alive suspects: " + suspects.Count);
             Game.Console.Print("Squad member count: " + squad.Count);
             }
             catch (Exception ex)
@@ -273,7 +273,7 @@ namespace NooseMod
 
 
 
-            foreach (Ped ped in missionPeds)
+            foreach (Ped ped in suspects)
             {      
                ped.NoLongerNeeded();
                ped.Delete();
@@ -284,7 +284,7 @@ namespace NooseMod
                 ped.NoLongerNeeded();
             }      
 
-            missionPeds.Clear();
+            suspects.Clear();
             hostages.Clear();
             deadHostages.Clear();
             deadSuspects.Clear();
@@ -392,7 +392,7 @@ namespace NooseMod
                                     suspectPed.Task.GuardCurrentPosition();
 
                                     // Add ped to ped list
-                                    missionPeds.Add(suspectPed);
+                                    suspects.Add(suspectPed);
                                 }
 
 
@@ -439,7 +439,7 @@ namespace NooseMod
                                 dirtyRoom = true;
                             }
 
-                            foreach (Ped ped in missionPeds.ToArray())
+                            foreach (Ped ped in suspects.ToArray())
                             {
                                 // Update suspect room
                                 if (dirtyRoom)
@@ -449,8 +449,8 @@ namespace NooseMod
 
                                 if (ped.isInjured || ped.isDead)
                                 {
-                                    // Add to dead suspects, remove from missionPeds
-                                    missionPeds.Remove(ped);
+                                    // Add to dead suspects, remove from suspects
+                                    suspects.Remove(ped);
                                     deadSuspects.Add(ped);
                                     Blip b = ped.GetMetadata<Blip>("blip");
 
@@ -484,7 +484,7 @@ namespace NooseMod
                             }
 
                             // Checkup
-                            suspectsLeft = missionPeds.Count;
+                            suspectsLeft = suspects.Count;
 
                             if (suspectsLeft == 0)
                             {
@@ -525,7 +525,7 @@ namespace NooseMod
                                 deadSuspects.Clear();
                                 deadHostages.Clear();
                                 hostages.Clear();
-                                missionPeds.Clear();
+                                suspects.Clear();
 
                                 SwitchMovementAnimsForSquad(true);
                                 mission = MissionState.OnDuty;
@@ -601,13 +601,13 @@ namespace NooseMod
 
                 graphics.DrawRectangle(GetScaling(new RectangleF(0, 0.07f, 0.3f, 0.67f)), Color.FromArgb(128, Color.Black));
 
-                float z = 0.07f;
+                float y = 0.07f;
 
                 foreach (string str in strs)                
                 {
 
-                    graphics.DrawText(str, GetXScaling(0.01f), GetYScaling(z));
-                    z+=0.04f;
+                    graphics.DrawText(str, GetXScaling(0.01f), GetYScaling(y));
+                    y+=0.04f;
                 }
 
             }
@@ -623,13 +623,13 @@ namespace NooseMod
 
                 graphics.DrawRectangle(GetScaling(new RectangleF(0, 0.07f, 0.3f, 0.3f)), Color.FromArgb(128, Color.Black));
 
-                float z = 0.07f;
+                float y = 0.07f;
 
                 foreach (string str in strs)
                 {
 
-                    graphics.DrawText(str, GetXScaling(0.01f), GetYScaling(z));
-                    z += 0.04f;
+                    graphics.DrawText(str, GetXScaling(0.01f), GetYScaling(y));
+                    y += 0.04f;
                 }
             }
             if (mission == MissionState.GoingToMissionLocation)
@@ -896,9 +896,9 @@ namespace NooseMod
 
         void SaveGame()
         {
-            System.IO.StreamWriter sr = new StreamWriter("scripts/NooseMod/save.txt");
-            sr.WriteLine(lastPlayedMission.ToString());
-            sr.Close();
+            System.IO.StreamWriter sw = new StreamWriter("scripts/NooseMod/save.txt");
+            sw.WriteLine(lastPlayedMission.ToString());
+            sw.Close();
         }
             
         void SelectDifficulty()
@@ -1249,17 +1249,17 @@ namespace NooseMod
             {
             // Backup current weapons
 
-            Weapon[] strWeapons = {Weapon.Handgun_DesertEagle,Weapon.Handgun_Glock,Weapon.Melee_BaseballBat,Weapon.Melee_Knife,Weapon.Melee_PoolCue,Weapon.Rifle_AK47,Weapon.Rifle_M4,Weapon.Shotgun_Basic,Weapon.Shotgun_Baretta,Weapon.SMG_MP5,Weapon.SMG_Uzi,Weapon.SniperRifle_Basic,Weapon.SniperRifle_M40A1,Weapon.Thrown_Grenade,Weapon.Thrown_Molotov};
+            Weapon[] weaponTypes = {Weapon.Handgun_DesertEagle,Weapon.Handgun_Glock,Weapon.Melee_BaseballBat,Weapon.Melee_Knife,Weapon.Melee_PoolCue,Weapon.Rifle_AK47,Weapon.Rifle_M4,Weapon.Shotgun_Basic,Weapon.Shotgun_Baretta,Weapon.SMG_MP5,Weapon.SMG_Uzi,Weapon.SniperRifle_Basic,Weapon.SniperRifle_M40A1,Weapon.Thrown_Grenade,Weapon.Thrown_Molotov};
 
             normalWeapons = new Dictionary<Weapon,int>();
 
-            foreach (Weapon str in strWeapons)
+            foreach (Weapon weapon in weaponTypes)
             {
-                int amo = Player.Character.Weapons.FromType(str).Ammo;
+                int ammo = Player.Character.Weapons.FromType(weapon).Ammo;
 
-                if (amo > 0)
+                if (ammo > 0)
                 {
-                    normalWeapons.Add(str, amo);
+                    normalWeapons.Add(weapon, ammo);
                 }
             }
 
@@ -1271,9 +1271,9 @@ namespace NooseMod
                 // Give back (restore)
                 if (normalWeapons == null) { return; }
                 
-                foreach (KeyValuePair<Weapon,int> wStrDict in normalWeapons)
+                foreach (KeyValuePair<Weapon,int> weaponAmmo in normalWeapons)
                 {
-                    if (wStrDict.Value > 0) { Player.Character.Weapons.FromType(wStrDict.Key).Ammo = wStrDict.Value; }
+                    if (weaponAmmo.Value > 0) { Player.Character.Weapons.FromType(weaponAmmo.Key).Ammo = weaponAmmo.Value; }
                 }
 
                 normalWeapons = null;
