@@ -1092,16 +1092,12 @@ namespace NooseMod
         {
             // Switch normal clothes to noose clothes
 
+            // Never on duty: nothing to restore
+            if (normalSkin == null && !noose) { return; }
+
             Room r = Player.Character.CurrentRoom;
 
             Player.Character.FreezePosition = true;
-
-            if (normalSkin == null && !noose)
-            {
-                // Never on duty: nothing to restore
-                Player.Character.FreezePosition = false;
-                return;
-            }
 
 
             if (noose)
